@@ -565,10 +565,14 @@ namespace RemoteDataAccess
 
         /// <summary>
         /// The arguments are kept so that InicializaServer can build a new channel with the same
-        /// settings. The previous channel is replaced without being closed.
+        /// settings. The previous channel is aborted before it is replaced.
         /// </summary>
         public void Set_Appserver(string valueA,  string valueB)
         {
+            if (this.com != null)
+            {
+                ((IClientChannel)this.com).Abort();
+            }
             this.g_valueA = valueA;
             this.g_valueB =valueB;
             ServiceWrapper<IAppServerService> serviceWrapper = new ServiceWrapper<IAppServerService>(valueA, valueB);
@@ -605,7 +609,19 @@ namespace RemoteDataAccess
                 channel.Abort();
                 return;
             }
-            channel.Close();
+            // Close throws when the server cannot be reached, and the channel is aborted then.
+            try
+            {
+                channel.Close();
+            }
+            catch (CommunicationException)
+            {
+                channel.Abort();
+            }
+            catch (TimeoutException)
+            {
+                channel.Abort();
+            }
         }
 	}
 }
