@@ -15,7 +15,7 @@ namespace RemoteDataAccess
     [ComVisible(true)]
     public interface IAppServerProxy
     {
-		void Set_Appserver(string valueA, string valueB);
+		void Set_Appserver(string host, string port);
 		
 		int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 		
@@ -552,7 +552,7 @@ namespace RemoteDataAccess
             // Reconnecting rebuilds the channel from the last Set_Appserver arguments and then
             // logs in again with the last login input. So Set_Appserver and ProgramLogin must both
             // have run before any retry; otherwise null values are passed on.
-            this.Set_Appserver(this.g_valueA, this.g_valueB);
+            this.Set_Appserver(this.g_host, this.g_port);
             // InicializaServer treats a login result of 1 as failure and raises its error text.
             // ProgramLogin returns 0 on communication or timeout errors, so a reconnect that
             // cannot reach the server does not throw here; the retry that follows then meets the
@@ -567,24 +567,23 @@ namespace RemoteDataAccess
         /// The arguments are kept so that InicializaServer can build a new channel with the same
         /// settings. The previous channel is aborted before it is replaced.
         /// </summary>
-        public void Set_Appserver(string valueA,  string valueB)
+        public void Set_Appserver(string host, string port)
         {
             if (this.com != null)
             {
                 ((IClientChannel)this.com).Abort();
             }
-            this.g_valueA = valueA;
-            this.g_valueB =valueB;
-            ServiceWrapper<IAppServerService> serviceWrapper = new ServiceWrapper<IAppServerService>(valueA, valueB);
-            this.com = serviceWrapper.Channel;
+            this.g_host = host;
+            this.g_port = port;
+            this.com = new ServiceWrapper<IAppServerService>(host, port).Channel;
         }
 
         private RemoteDataAccess.ServiceReference.IAppServerService com;
         private Object g_data_in;
         private Object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         /// <summary>
         /// This handler is empty and is not attached in the code shown.

@@ -8,16 +8,15 @@ namespace KactusDiscovery
     using System.Xml;
 
     /// <summary>
-    /// Builds a sessionful net.tcp client channel of T for the app server at valueA (host) and
-    /// valueB (port).
+    /// Builds a sessionful net.tcp client channel of T for the app server at host and port.
     /// </summary>
     public class ServiceWrapper<T>
     {
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(
                 new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress(string.Format("net.tcp://{0}:{1}/{2}", valueA, valueB, typeof(T).Name)));
+                new EndpointAddress(string.Format("net.tcp://{0}:{1}/{2}", host, port, typeof(T).Name)));
             KnownTypesSerializerBehavior.Apply(factory.Endpoint.Contract);
             this.Channel = factory.CreateChannel();
         }
