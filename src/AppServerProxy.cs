@@ -54,13 +54,13 @@ namespace RemoteDataAccess
         {
             try
             {
-                object AS_ApplyUpdates = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (AS_ApplyUpdates == null)
+                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                 {
                     // A null result is returned to COM as DBNull.Value.
                     return DBNull.Value;
                 }
-                return AS_ApplyUpdates;
+                return result;
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -74,22 +74,22 @@ namespace RemoteDataAccess
                 // A second failure leaves this handler uncaught and reaches the COM caller as it
                 // is.
                 this.InicializaServer();
-                object AS_ApplyUpdates =  this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (AS_ApplyUpdates == null)
+                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                 {
                     return DBNull.Value;
                 }
-                return AS_ApplyUpdates;
+                return result;
             }
             catch (System.TimeoutException)
             {
                 this.InicializaServer();
-                object AS_ApplyUpdates =  this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (AS_ApplyUpdates == null)
+                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                 {
                     return DBNull.Value;
                 }
-                return AS_ApplyUpdates;
+                return result;
             }
             catch (Exception ex)
             {
@@ -129,11 +129,11 @@ namespace RemoteDataAccess
                
             try
             {
-                 object AS_GetRecords = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ArrParams, ref OwnerData);
+                 object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ArrParams, ref OwnerData);
                  // Params is always returned to the caller as an empty string, whatever the
                  // service put back into ArrParams.
                  Params = "";
-                return AS_GetRecords;  
+                return result;
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -145,16 +145,16 @@ namespace RemoteDataAccess
                 // reuses the same ArrParams and OwnerData, which the first attempt may already
                 // have changed through ref.
                 this.InicializaServer();
-                 object AS_GetRecords = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ArrParams, ref OwnerData);
+                 object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ArrParams, ref OwnerData);
                  Params = "";
-                 return AS_GetRecords;
+                 return result;
             }
             catch (System.TimeoutException)
             {
                 this.InicializaServer();
-                 object AS_GetRecords = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ArrParams, ref OwnerData);
+                 object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ArrParams, ref OwnerData);
                  Params = "";
-                return AS_GetRecords;                 
+                return result;
             }
             catch (Exception ex)
             {
@@ -164,24 +164,24 @@ namespace RemoteDataAccess
 
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] sArray; 
+            object[] ArrData;
             // Any value that is not DBNull must already be an object[]; anything else fails the
             // cast before the try block and is not turned into a COMException.
             if (!(Data is DBNull))
             {
-                sArray = (object[])Data;
+                ArrData = (object[])Data;
             }
             else
             {
-                sArray = new object[1];
+                ArrData = new object[1];
                 // DBNull is sent as a one-element array holding an empty string, the same
                 // substitution that Generic uses.
-                sArray[0] = "";
+                ArrData[0] = "";
             }
                            
             try
             {
-                return this.com.AS_DataRequest(ProviderName, sArray);
+                return this.com.AS_DataRequest(ProviderName, ArrData);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -190,7 +190,7 @@ namespace RemoteDataAccess
             catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
-                return this.com.AS_DataRequest(ProviderName, sArray);
+                return this.com.AS_DataRequest(ProviderName, ArrData);
             }
             catch (System.TimeoutException ex)
             {
@@ -526,20 +526,20 @@ namespace RemoteDataAccess
                 // EjecutarSQL retries once after reconnecting and casts pDataIN again. A second
                 // failure is not wrapped in a COMException.
                 this.InicializaServer();
-				object[] _in1 = (object[])pDataIN;
-				object[] _out1;
-				int intReturn1 = this.com.EjecutarSQL(_in1, out _out1, out pStError);
-				pDataOUT = _out1;
-				return intReturn1;
+				object[] _in = (object[])pDataIN;
+				object[] _out;
+				int intReturn = this.com.EjecutarSQL(_in, out _out, out pStError);
+				pDataOUT = _out;
+				return intReturn;
             }
             catch (System.TimeoutException)
             {
                 this.InicializaServer();
-				object[] _in2 = (object[])pDataIN;
-				object[] _out2;
-				int intReturn2 = this.com.EjecutarSQL(_in2, out _out2, out pStError);
-				pDataOUT = _out2;
-				return intReturn2;
+				object[] _in = (object[])pDataIN;
+				object[] _out;
+				int intReturn = this.com.EjecutarSQL(_in, out _out, out pStError);
+				pDataOUT = _out;
+				return intReturn;
             }
             catch (Exception ex)
             {
