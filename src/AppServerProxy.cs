@@ -117,7 +117,7 @@ namespace RemoteDataAccess
             object[] ArrParams;
             // The operation takes Params as object[], so a non-array value is wrapped. A scalar 5,
             // for example, is sent as a one-element array holding 5.
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 ArrParams = (object[])Params;
             }
@@ -461,8 +461,7 @@ namespace RemoteDataAccess
 		    try
 		    {
 			    object[] _in = (object[])pDataIN;
-			    int intReturn = this.com.GenerarRMT(_in);
-			    return intReturn;
+			    return this.com.GenerarRMT(_in);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -586,7 +585,7 @@ namespace RemoteDataAccess
         private string g_port;
 
         /// <summary>
-        /// This handler is empty and is not attached in the code shown.
+        /// This handler is empty and is not attached.
         /// </summary>
         private void OnChannelFaulted(object sender, EventArgs e)
         {
